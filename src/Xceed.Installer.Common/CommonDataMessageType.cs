@@ -1,0 +1,10 @@
+namespace Xceed.Installer.Common
+{
+  internal enum CommonDataMessageType
+  {
+    None,
+    Language,
+    Caption,
+    CancelShow
+  }
+}

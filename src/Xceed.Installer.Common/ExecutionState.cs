@@ -1,0 +1,9 @@
+namespace Xceed.Installer.Common
+{
+  public enum ExecutionState
+  {
+    Pending,
+    Executing,
+    Completed,
+  }
+}

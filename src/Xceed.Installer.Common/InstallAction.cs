@@ -1,0 +1,9 @@
+namespace Xceed.Installer.Common
+{
+  public enum InstallAction
+  {
+    None,
+    Install,
+    Remove,
+  }
+}

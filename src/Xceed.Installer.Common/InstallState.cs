@@ -1,0 +1,9 @@
+namespace Xceed.Installer.Common
+{
+  public enum InstallState
+  {
+    NotInstalled,
+    Installed,
+    NewerVersionInstalled,
+  }
+}

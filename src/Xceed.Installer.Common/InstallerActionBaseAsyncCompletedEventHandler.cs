@@ -1,0 +1,4 @@
+namespace Xceed.Installer.Common
+{
+  public delegate void InstallerActionBaseAsyncCompletedEventHandler( object sender, InstallerActionBaseAsyncCompletedEventArgs e );
+}

@@ -1,0 +1,10 @@
+namespace Xceed.Installer.Common
+{
+  public enum UpgradeType
+  {
+    None,
+    SmallUpdate,
+    MinorUpgrade,
+    MajorUpgrade
+  }
+}
