@@ -154,7 +154,7 @@ namespace Xceed.Installer.Common
             case MsiUIFlags.ButtonsAbortRetryIgnore:
                return MessageBoxButtons.AbortRetryIgnore;
 
-            case MsiUIFlags.ButtonsOKCancel:
+            case MsiUIFlags.ButtonsOkCancel:
                return MessageBoxButtons.OKCancel;
 
             case MsiUIFlags.ButtonsRetryCancel:

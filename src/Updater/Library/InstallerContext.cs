@@ -41,7 +41,7 @@ namespace Xceed.Installer.Common
       + @"\Xceed";
 
     public static readonly string DefaultSamplesInstallLocation =
-     Path.GetPathRoot( Environment.SystemDirectory )
+     Path.GetPathRoot( Environment.SystemDirectory + "/" )
       + @"Xceed Samples";
 
     public static readonly string PackageRegistryInstallDirValueName =
@@ -74,7 +74,7 @@ namespace Xceed.Installer.Common
     private string _rootSamplesInstallLocation = DefaultSamplesInstallLocation;
     private bool _shouldIntegrateInVS2010 = true;
     private bool _shouldInstallDesktopShortcut = true;
-    private ExecutionState _executionState = ExecutionState.NotExecuted;
+    private ExecutionState _executionState = ExecutionState.Pending;
     private bool _canCancel = true;
     private int _progressPercentage;
     private Exception _executionError;

@@ -1,0 +1,8 @@
+namespace Xceed.Installer.Common
+{
+  internal enum MsiExecResult
+  {
+    None = 0,
+    Ok = 1,
+  }
+}
