@@ -50,6 +50,7 @@ namespace Xceed.Installer.Common.Tests
     public PackageDefinition Package( string name, string productCode, string upgradeCode, string version, params string[] files )
     {
       string folder = Path.Combine( this.Folder, name );
+      Directory.CreateDirectory( folder );
       var lines = new List<string> { "ProductCode=" + productCode, "UpgradeCode=" + upgradeCode, "PackageCode=" + NewCode(), "ProductVersion=" + version };
       foreach( string file in files )
       {
