@@ -96,16 +96,28 @@ namespace Xceed.Installer.Common.Tests
       return context;
     }
 
-    // Prepares and executes the context's actions, and waits for ExecuteCompleted.
+    // Prepares and starts the context's actions; the event is set on ExecuteCompleted.
+    public static ManualResetEventSlim Start( InstallerContext context )
+    {
+      var completed = new ManualResetEventSlim();
+      context.ExecuteCompleted += ( sender, e ) => completed.Set();
+      context.PrepareInstallerActions();
+      context.ExecuteAsync();
+      return completed;
+    }
+
     public static void Run( InstallerContext context )
     {
-      using( var completed = new ManualResetEventSlim() )
-      {
-        context.ExecuteCompleted += ( sender, e ) => completed.Set();
-        context.PrepareInstallerActions();
-        context.ExecuteAsync();
+      using( ManualResetEventSlim completed = Start( context ) )
         Assert.True( completed.Wait( 60000 ), "ExecuteCompleted was not raised." );
-      }
+    }
+
+    // A regular file in the way of a folder: no one, root included, can write below it.
+    public string Blocker()
+    {
+      string blocker = Path.Combine( this.Folder, "blocker" );
+      File.WriteAllText( blocker, string.Empty );
+      return blocker;
     }
 
     // Progress and messages are posted to the thread pool: waits for them to arrive.
