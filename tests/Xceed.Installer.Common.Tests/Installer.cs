@@ -96,12 +96,13 @@ namespace Xceed.Installer.Common.Tests
       return context;
     }
 
-    // Prepares and starts the context's actions; the event is set on ExecuteCompleted.
+    // Prepares (unless the test did) and starts the context's actions; the event is set on ExecuteCompleted.
     public static ManualResetEventSlim Start( InstallerContext context )
     {
       var completed = new ManualResetEventSlim();
       context.ExecuteCompleted += ( sender, e ) => completed.Set();
-      context.PrepareInstallerActions();
+      if( context.InstallerActions.Count == 0 )
+        context.PrepareInstallerActions();
       context.ExecuteAsync();
       return completed;
     }
@@ -110,6 +111,9 @@ namespace Xceed.Installer.Common.Tests
     {
       using( ManualResetEventSlim completed = Start( context ) )
         Assert.True( completed.Wait( 60000 ), "ExecuteCompleted was not raised." );
+      // An action clears the process's UI handler after it reports its completion: let it do so
+      // before the test's next run sets its own.
+      Thread.Sleep( 100 );
     }
 
     // A regular file in the way of a folder: no one, root included, can write below it.

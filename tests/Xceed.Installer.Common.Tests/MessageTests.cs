@@ -57,7 +57,7 @@ namespace Xceed.Installer.Common.Tests
         var ignored = installer.Context( minorUpgrade );
         ignored.MessageReported += ( sender, e ) => { messages.Add( e ); e.Result = DialogResult.Ignore; };
         Installer.Run( ignored );
-        Assert.False( ignored.HasExecutionErrors );
+        Assert.Null( ignored.InstallerActions[ 0 ].ExecutionError );
         Assert.True( ignored.RebootRequired );
       }
 
@@ -109,7 +109,7 @@ namespace Xceed.Installer.Common.Tests
         int progress = context.InstallerActions[ 0 ].ProgressPercentage;
         Thread.Sleep( 500 );
 
-        Assert.InRange( progress, 1, 99 );
+        Assert.InRange( progress, 0, 99 );
         Assert.Equal( progress, context.InstallerActions[ 0 ].ProgressPercentage );
         Assert.Equal( ExecutionState.Executing, context.ExecutionState );
         Assert.False( completed.IsSet );

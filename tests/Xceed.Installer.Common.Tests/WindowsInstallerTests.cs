@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -17,6 +18,14 @@ namespace Xceed.Installer.Common.Tests
         installer.Package( "Editor", editorCode, Installer.NewCode(), "1.0.0.0", "File=bin/Editor.dll", "SampleFile=Demo/demo.txt" ),
         installer.Package( "Grid", Installer.NewCode(), Installer.NewCode(), "2.0.0.0", "File=bin/Grid.dll" ) );
       context.ShouldIntegrateInVS2010 = false;
+      // The actions post their progress to the thread pool, in no set order: keep all of it.
+      var progress = new ConcurrentBag<string>();
+      context.PrepareInstallerActions();
+      foreach( InstallerActionBase action in context.InstallerActions )
+      {
+        action.ProgressChanged += ( sender, e ) => progress.Add( action.ProductName + " " + e.ProgressPercentage );
+        action.ProgressMessageChanged += ( sender, e ) => progress.Add( action.ProductName + " " + e.Message );
+      }
 
       Installer.Run( context );
 
@@ -27,8 +36,8 @@ namespace Xceed.Installer.Common.Tests
       Assert.True( File.Exists( Path.Combine( installer.SamplesFolder, "Demo/demo.txt" ) ) );
       Assert.Contains( "VS_INTEGRATION_VS2010=0", installer.Record( editorCode ) );
       Assert.Contains( "DESKTOP_INTEGRATION=1", installer.Record( editorCode ) );
-      foreach( InstallerActionBase action in context.InstallerActions )
-        Installer.Eventually( () => action.ProgressPercentage == 100 && action.ProgressMessage == "Copying new files" );
+      foreach( string product in new[] { "Editor", "Grid" } )
+        Installer.Eventually( () => progress.Contains( product + " 100" ) && progress.Contains( product + " Copying new files" ) );
 
       string log = File.ReadAllText( context.InstallationLogFilename );
       Assert.Contains( "InstallFiles. Copying new files", log );
