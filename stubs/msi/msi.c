@@ -20,7 +20,6 @@
 #include <unistd.h>
 
 #define ERROR_SUCCESS 0
-#define ERROR_INVALID_PARAMETER 87
 #define ERROR_MORE_DATA 234
 #define ERROR_NO_MORE_ITEMS 259
 #define ERROR_INSTALL_USEREXIT 1602
@@ -40,7 +39,6 @@
 #define INSTALLMESSAGE_COMMONDATA 0x0B000000u
 #define MB_RETRYCANCEL 0x05u
 #define MB_ICONERROR 0x10u
-#define INSTALLSTATE_ABSENT 2
 
 #define IDCANCEL 2
 #define IDRETRY 4
@@ -734,8 +732,6 @@ unsigned int MsiConfigureProductEx( const char *productCode, int installLevel, i
   long long totalTicks = 0;
   unsigned int result = ERROR_SUCCESS;
 
-  if( installState != INSTALLSTATE_ABSENT )
-    return ERROR_INVALID_PARAMETER;
   if( !record_read( &record, productCode ) )
     return ERROR_UNKNOWN_PRODUCT;
 
