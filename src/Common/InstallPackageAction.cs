@@ -40,16 +40,18 @@ namespace Xceed.Installer.Common
 
          try
          {
+            using( Stream responseStream = e.Result )
             using( FileStream downloadedFile = new FileStream( this.PackageConfiguration.PackageFilename, FileMode.Create, FileAccess.Write ) )
             {
-               long totalDownloadSize = long.Parse( webClient.ResponseHeaders[ "Content-Length" ] );
+               // Without a Content-Length header (a chunked response), the size is unknown.
+               long totalDownloadSize = long.Parse( webClient.ResponseHeaders[ "Content-Length" ] ?? "0" );
                long totalDataDownloaded = 0;
 
                int bufferSize = 8192;
                byte[] buffer = new byte[ bufferSize ];
                int byteReadCount = 0;
 
-               while( ( byteReadCount = e.Result.Read( buffer, 0, buffer.Length ) ) > 0 )
+               while( ( byteReadCount = responseStream.Read( buffer, 0, buffer.Length ) ) > 0 )
                {
                   // We can't do anything while the user asks us to pause.
                   while( this.IsPaused )

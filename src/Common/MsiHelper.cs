@@ -278,7 +278,7 @@ namespace Xceed.Installer.Common
                Group field1 = progressMatch.Groups[ "Field1" ];
                Group field2Group = progressMatch.Groups[ "Field2" ];
                Group field3Group = progressMatch.Groups[ "Field3" ];
-               Group field4Group = progressMatch.Groups[ "Field3" ];
+               Group field4Group = progressMatch.Groups[ "Field4" ];
 
                if( field1.Success == false )
                   return false;
@@ -295,7 +295,7 @@ namespace Xceed.Installer.Common
                         messageType = ProgressMessageType.Reset;
                         field2 = long.Parse( field2Group.Value.Trim() );
                         field3 = long.Parse( field3Group.Value.Trim() );
-                        field4 = long.Parse( field3Group.Value.Trim() );
+                        field4 = long.Parse( field4Group.Value.Trim() );
 
                         return true;
 

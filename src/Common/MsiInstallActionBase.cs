@@ -203,7 +203,7 @@ namespace Xceed.Installer.Common
 
                   this.ReportProgress( m_isScriptInProgress ? 100 : this.GetCurrentProgressPct() );
 
-                  m_isScriptInProgress = ( field3.Value == 1 );
+                  m_isScriptInProgress = ( field4.Value == 1 );
 
                   break;
 

@@ -153,7 +153,13 @@ namespace Xceed.Installer.Common
 
     public List<ApplicationToLaunchDefinition> ApplicationsToLaunch
     {
-      get { return m_relatedPackageDefinition.PackageDefinitionData.ApplicationsToLaunch; }
+      get
+      {
+        if( m_relatedPackageDefinition.PackageDefinitionData != null )
+          return m_relatedPackageDefinition.PackageDefinitionData.ApplicationsToLaunch;
+
+        return null;
+      }
     }
 
     public string PackageFilename
@@ -298,6 +304,8 @@ namespace Xceed.Installer.Common
 
         _upgradeType = value;
         this.OnPropertyChanged( "UpgradeType" );
+        this.OnPropertyChanged( "Notices" );
+        this.OnPropertyChanged( "HasNotices" );
       }
     }
 
@@ -312,6 +320,8 @@ namespace Xceed.Installer.Common
 
         _versionToUpgrade = value;
         this.OnPropertyChanged( "VersionToUpgrade" );
+        this.OnPropertyChanged( "Notices" );
+        this.OnPropertyChanged( "HasNotices" );
       }
     }
     #endregion

@@ -332,7 +332,10 @@ static void send_start( const char *action, long long totalTicks )
   struct tm *local = localtime( &now );
 
   send_message( INSTALLMESSAGE_COMMONDATA, "1: 2 2: 1 " );
+  /* A reset for the creation of the script (4: 1), then one for its execution (4: 0). */
   snprintf( text, sizeof( text ), "1: 0 2: %lld 3: 0 4: 1 ", totalTicks );
+  send_message( INSTALLMESSAGE_PROGRESS, text );
+  snprintf( text, sizeof( text ), "1: 0 2: %lld 3: 0 4: 0 ", totalTicks );
   send_message( INSTALLMESSAGE_PROGRESS, text );
   snprintf( text, sizeof( text ), "Action %02d:%02d:%02d: %s", local->tm_hour, local->tm_min, local->tm_sec, action );
   send_message( INSTALLMESSAGE_ACTIONSTART, text );

@@ -10,8 +10,11 @@ namespace Xceed.Installer.Common.Tests
 {
   public class DownloadTests
   {
-    [Fact]
-    public void PackageIsDownloadedThenInstalled()
+    [Theory]
+    [InlineData( "Web.msi" )]
+    // A chunked response has no Content-Length header: the size is unknown.
+    [InlineData( "chunked/Web.msi" )]
+    public void PackageIsDownloadedThenInstalled( string path )
     {
       var installer = new Installer();
       PackageDefinition package = installer.Package( "Web", Installer.NewCode(), Installer.NewCode(), "1.0.0.0", "File=a.txt" );
@@ -22,7 +25,7 @@ namespace Xceed.Installer.Common.Tests
       using( var server = new HttpListener() )
       {
         package.DownloadFromTheWeb = true;
-        package.PackageWebLocation = Serve( server, content ) + "Web.msi";
+        package.PackageWebLocation = Serve( server, content ) + path;
         var context = installer.Context( package );
         WaitForInternetConnectivity( context );
         Assert.Empty( context.Notices );
@@ -69,7 +72,7 @@ namespace Xceed.Installer.Common.Tests
       Assert.True( context.HasInternetConnectivity || connected.Wait( 10000 ) );
     }
 
-    // Serves content at /Web.msi on 127.0.0.1, and 404 elsewhere; returns the server's address.
+    // Serves content at /Web.msi (chunked at /chunked/Web.msi) on 127.0.0.1, and 404 elsewhere; returns the server's address.
     private static string Serve( HttpListener server, byte[] content )
     {
       var probe = new TcpListener( IPAddress.Loopback, 0 );
@@ -86,9 +89,12 @@ namespace Xceed.Installer.Common.Tests
           for( ; ; )
           {
             HttpListenerContext request = server.GetContext();
-            if( request.Request.Url.AbsolutePath == "/Web.msi" )
+            if( request.Request.Url.AbsolutePath.EndsWith( "/Web.msi" ) )
             {
-              request.Response.ContentLength64 = content.Length;
+              if( request.Request.Url.AbsolutePath.StartsWith( "/chunked/" ) )
+                request.Response.SendChunked = true;
+              else
+                request.Response.ContentLength64 = content.Length;
               request.Response.OutputStream.Write( content, 0, content.Length );
             }
             else

@@ -105,6 +105,10 @@ namespace Xceed.Installer.Common.Tests
       using( ManualResetEventSlim completed = Installer.Start( context ) )
       {
         Assert.True( paused.Wait( 60000 ) );
+        // The progress posted before the pause may wait for a pool thread (Mono adds them slowly): let it arrive.
+        var posted = new ManualResetEventSlim();
+        ThreadPool.QueueUserWorkItem( state => posted.Set() );
+        Assert.True( posted.Wait( 60000 ) );
         Thread.Sleep( 500 );
         int progress = context.InstallerActions[ 0 ].ProgressPercentage;
         Thread.Sleep( 500 );

@@ -36,8 +36,9 @@ namespace Xceed.Installer.Common.Tests
       Assert.True( File.Exists( Path.Combine( installer.SamplesFolder, "Demo/demo.txt" ) ) );
       Assert.Contains( "VS_INTEGRATION_VS2010=0", installer.Record( editorCode ) );
       Assert.Contains( "DESKTOP_INTEGRATION=1", installer.Record( editorCode ) );
+      // The end of the script's creation fills the bar once, then the copy of the files fills it again.
       foreach( string product in new[] { "Editor", "Grid" } )
-        Installer.Eventually( () => progress.Contains( product + " 100" ) && progress.Contains( product + " Copying new files" ) );
+        Installer.Eventually( () => progress.Count( value => value == product + " 100" ) == 2 && progress.Contains( product + " Copying new files" ) );
 
       string log = File.ReadAllText( context.InstallationLogFilename );
       Assert.Contains( "InstallFiles. Copying new files", log );
@@ -104,6 +105,20 @@ namespace Xceed.Installer.Common.Tests
       Assert.False( File.Exists( Path.Combine( installer.InstallFolder, "bin/a.dll" ) ) );
       Assert.False( File.Exists( Path.Combine( installer.SamplesFolder, "s.txt" ) ) );
       Assert.Equal( InstallState.NotInstalled, installer.Context( package ).PackageConfigurations[ 0 ].State );
+    }
+
+    [Fact]
+    public void ErrorWhileStartingAnActionEndsTheExecution()
+    {
+      var installer = new Installer();
+      var context = installer.Context( installer.Package( "Started", Installer.NewCode(), Installer.NewCode(), "1.0.0.0", "File=a.txt" ) );
+      // As a view that may only be touched from its own thread does when the worker thread changes it.
+      context.PropertyChanged += ( sender, e ) => { if( e.PropertyName == "CurrentAction" ) throw new InvalidOperationException( "Cross-thread operation." ); };
+
+      Installer.Run( context );
+
+      Assert.Equal( ExecutionState.Completed, context.ExecutionState );
+      Assert.IsType<InvalidOperationException>( context.ExecutionError );
     }
 
     [Fact]

@@ -1002,8 +1002,18 @@ namespace Xceed.Installer.Common
         // Get a new AsyncOperation object.
         m_asyncOp = AsyncOperationManager.CreateOperation( null );
 
-        // Start the actions execution on a new thread.
-        m_executeAsyncCoreDelegate.BeginInvoke( null, null );
+        // Start the actions execution on a new thread; an error raised there completes the execution.
+        m_executeAsyncCoreDelegate.BeginInvoke( delegate( IAsyncResult result )
+        {
+          try
+          {
+            m_executeAsyncCoreDelegate.EndInvoke( result );
+          }
+          catch( Exception exception )
+          {
+            this.CompleteExecution( exception );
+          }
+        }, null );
       }
       catch( Exception exception )
       {
@@ -1366,12 +1376,6 @@ namespace Xceed.Installer.Common
 
       foreach( string productCode in productCodes )
       {
-        // Set the initial configuration, if multiple versions are installed, this
-        // will be overridden by the correct one.
-        packageConfiguration.State = InstallState.NotInstalled;
-        packageConfiguration.UpgradeType = UpgradeType.None;
-        packageConfiguration.VersionToUpgrade = null;
-
         // Get installed version.
         Version currentVersion;
         // Get package code of the installed package.
@@ -1380,6 +1384,12 @@ namespace Xceed.Installer.Common
         if( MsiHelper.TryGetVersion( productCode, out currentVersion ) &&
           MsiHelper.TryGetPackageCode( productCode, out currentPackageCode ) )
         {
+          // Set the initial configuration, if multiple versions are installed, this
+          // will be overridden by the correct one.
+          packageConfiguration.State = InstallState.NotInstalled;
+          packageConfiguration.UpgradeType = UpgradeType.None;
+          packageConfiguration.VersionToUpgrade = null;
+
           // Same package code? (Same exact MSI)
           if( string.Compare( packageConfiguration.PackageCode, currentPackageCode, true ) == 0 )
           {
@@ -1484,7 +1494,7 @@ namespace Xceed.Installer.Common
       try
       {
         this.InstallationLogFilename = Path.GetDirectoryName( Assembly.GetExecutingAssembly().Location )
-          + @"\" + Path.GetFileNameWithoutExtension( Path.GetTempFileName() ) + ".log";
+          + @"\" + Path.GetFileNameWithoutExtension( Path.GetRandomFileName() ) + ".log";
 
         string logdir = Path.GetDirectoryName( this.InstallationLogFilename );
         if( !Directory.Exists( logdir ) )
