@@ -1,4 +1,15 @@
+using System;
+
 namespace Xceed.Installer.Common
 {
-  public delegate void CanCancelChangedEventHandler( object sender, CanCancelChangedEventArgs e );
+	public class CanCancelChangedEventArgs : EventArgs
+	{
+		public CanCancelChangedEventArgs( bool canCancel )
+		{
+			CanCancel = canCancel;
+		}
+
+		public bool CanCancel { get; private set; }
+
+	}
 }

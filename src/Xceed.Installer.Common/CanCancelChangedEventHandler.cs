@@ -1,0 +1,4 @@
+namespace Xceed.Installer.Common
+{
+  public delegate void CanCancelChangedEventHandler( object sender, CanCancelChangedEventArgs e );
+}
