@@ -19,7 +19,7 @@ namespace Xceed.Installer.Common
         {
           IntPtr parentWindow = IntPtr.Zero;
 
-          MsiImports.MsiSetInternalUI( MsiInstallUILevel.CallerMessagesHandledExternally | MsiInstallUILevel.NoChange, ref parentWindow );
+          MsiImports.MsiSetInternalUI( MsiInstallUILevel.None | MsiInstallUILevel.NoChange, ref parentWindow );
           this.InstallUIHandler = new MsiImports.MsiInstallUIHandler( InstallUiHandlerCallback );
           MsiImports.MsiSetExternalUI( this.InstallUIHandler, MsiInstallLogMode.ExternalUI, IntPtr.Zero );
 
