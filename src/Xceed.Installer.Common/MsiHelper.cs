@@ -94,7 +94,7 @@ namespace Xceed.Installer.Common
       {
          try
          {
-            int bufferSize = 1024;
+            int bufferSize = MsiImports.PropertyMaxLength;
             StringBuilder propertyData = new StringBuilder( bufferSize );
             MsiGetProductInfoReturnValues returnCode =
                MsiImports.MsiGetProductInfo( productCode, propertyName, propertyData, ref bufferSize );

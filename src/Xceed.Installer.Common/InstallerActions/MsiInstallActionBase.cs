@@ -55,8 +55,8 @@ namespace Xceed.Installer.Common
 
       protected int InstallUiHandlerCallback( IntPtr context, uint messageType, string message )
       {
-         MsiInstallMessage actionType = (MsiInstallMessage)( messageType & 0xFF000000 );
-         MsiUIFlags uiFlags = (MsiUIFlags)( messageType & 0x00FFFFFF );
+         MsiInstallMessage actionType = (MsiInstallMessage)( messageType & MsiImports.MessageTypeMask );
+         MsiUIFlags uiFlags = (MsiUIFlags)( messageType & MsiImports.UIFlagsMask );
 
          // We can't do anything while the user asks us to pause.
          while( this.IsPaused )
@@ -234,7 +234,7 @@ namespace Xceed.Installer.Common
             }
          }
 
-         return ( this.IsCancelled == true ) ? 2 : 1;
+         return ( this.IsCancelled == true ) ? ( int )DialogResult.Cancel : ( int )MsiExecResult.Ok;
       }
 
       private int HandleCommonDataMessage( string message )
