@@ -1202,7 +1202,7 @@ namespace Xceed.Installer.Common
             // This registry is machine wide and could have been created by 
             // newer versions of the product, so the value data type can't 
             // be reliably checked here.
-            string value = ( valueObject == null ) ? ( string )null : valueObject.ToString();
+            string value = ( valueObject == null ) ? null : valueObject.ToString();
 
             if( !string.IsNullOrEmpty( value ) )
             {
@@ -1220,7 +1220,7 @@ namespace Xceed.Installer.Common
             // This registry is machine wide and could have been created by 
             // newer versions of the product, so the value data type can't 
             // be reliably checked here.
-            string value = ( valueObject == null ) ? ( string )null : valueObject.ToString();
+            string value = ( valueObject == null ) ? null : valueObject.ToString();
 
             if( !string.IsNullOrEmpty( value ) )
             {
@@ -1238,7 +1238,7 @@ namespace Xceed.Installer.Common
             // This registry is machine wide and could have been created by 
             // newer versions of the product, so the value data type can't 
             // be reliably checked here.
-            string value = ( valueObject == null ) ? ( string )null : valueObject.ToString();
+            string value = ( valueObject == null ) ? null : valueObject.ToString();
 
             if( !string.IsNullOrEmpty( value ) )
             {
@@ -1256,7 +1256,7 @@ namespace Xceed.Installer.Common
             // This registry is machine wide and could have been created by 
             // newer versions of the product, so the value data type can't 
             // be reliably checked here.
-            string value = ( valueObject == null ) ? ( string )null : valueObject.ToString();
+            string value = ( valueObject == null ) ? null : valueObject.ToString();
 
             if( !string.IsNullOrEmpty( value ) )
             {
@@ -1500,7 +1500,7 @@ namespace Xceed.Installer.Common
         if( !Directory.Exists( logdir ) )
           Directory.CreateDirectory( logdir );
 
-        MsiErrors errorCode = MsiImports.MsiEnableLog(
+        MsiImports.MsiEnableLog(
           MsiInstallLogMode.FatalExit |
           MsiInstallLogMode.Error |
           MsiInstallLogMode.Warning |
@@ -1701,7 +1701,7 @@ namespace Xceed.Installer.Common
             // This registry is machine wide and could have been created by 
             // newer versions of the product, so the value data type can't 
             // be reliably checked here.
-            string value = ( valueObject == null ) ? ( string )null : valueObject.ToString();
+            string value = ( valueObject == null ) ? null : valueObject.ToString();
 
             if( !string.IsNullOrEmpty( value ) )
             {
@@ -1719,7 +1719,7 @@ namespace Xceed.Installer.Common
             // This registry is machine wide and could have been created by 
             // newer versions of the product, so the value data type can't 
             // be reliably checked here.
-            string value = ( valueObject == null ) ? ( string )null : valueObject.ToString();
+            string value = ( valueObject == null ) ? null : valueObject.ToString();
 
             if( !string.IsNullOrEmpty( value ) )
             {
