@@ -10,19 +10,19 @@ namespace Xceed.Installer.Common
    internal static class MsiHelper
    {
       private static readonly Regex ActionStartMessageRegex =
-         new Regex( ActionStartMessageExpression_, RegexOptions.Compiled | RegexOptions.IgnoreCase );
+         new Regex( ActionStartMessageExpression, RegexOptions.Compiled | RegexOptions.IgnoreCase );
 
       private static readonly Regex CommonDataMessageRegex =
-         new Regex( CommonDataMessageExpression_, RegexOptions.Compiled | RegexOptions.IgnoreCase );
+         new Regex( CommonDataMessageExpression, RegexOptions.Compiled | RegexOptions.IgnoreCase );
 
       private static readonly Regex ProgressMessageRegex =
-         new Regex( ProgressMessageExpression_, RegexOptions.Compiled | RegexOptions.IgnoreCase );
+         new Regex( ProgressMessageExpression, RegexOptions.Compiled | RegexOptions.IgnoreCase );
 
       #region Constants
 
-      private const string ActionStartMessageExpression_ = @".*\.\s(?<Data>.*)?";
-      private const string CommonDataMessageExpression_ = @"(?:1:\s)(?<Field1>\d\s)(?:2:\s)(?<Field2>.*\s)(?:3:\s)?(?<Field3>.*)?";
-      private const string ProgressMessageExpression_ = @"(?:1:\s)(?<Field1>\d\s)(?:2:\s)(?<Field2>\d+\s)(?:3:\s)?(?<Field3>\d\s)?(?:4:\s)?(?<Field4>\d)?";
+      private const string ActionStartMessageExpression = @".*\.\s(?<Data>.*)?";
+      private const string CommonDataMessageExpression = @"(?:1:\s)(?<Field1>\d\s)(?:2:\s)(?<Field2>.*\s)(?:3:\s)?(?<Field3>.*)?";
+      private const string ProgressMessageExpression = @"(?:1:\s)(?<Field1>\d\s)(?:2:\s)(?<Field2>\d+\s)(?:3:\s)?(?<Field3>\d\s)?(?:4:\s)?(?<Field4>\d)?";
 
       #endregion
 

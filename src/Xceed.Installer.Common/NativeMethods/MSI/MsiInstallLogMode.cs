@@ -22,7 +22,7 @@ namespace Xceed.Installer.Common
 
     // Flags
     FilesInUse = 0x00000020,  // don't stop on files in use  
-    LogPerformace = 0x00008000,  // log performance details   
+    LogPerformance = 0x00008000,  // log performance details   
     RmFilesInUse = 0x02000000,
     InstallStart = 0x04000000,
     InstallEnd = 0x08000000,
